@@ -155,6 +155,7 @@ namespace CreakStalker
 
         NavMeshPath path = null;
         bool fledAudio = false;
+        Coroutine swingCoroutine = null;
 
         bool debugLog = false;
         
@@ -1265,7 +1266,7 @@ namespace CreakStalker
                     PrintLog("Swinging for attack");
                     SwitchToBehaviourClientRpc((int)State.Attacking);
                     attackCooldown = 2f;
-                    StartCoroutine(SwingAttack());
+                    swingCoroutine = StartCoroutine(SwingAttack());
                 }
             }
         }
@@ -1312,7 +1313,7 @@ namespace CreakStalker
                         PrintLog("Swinging for attack");
                         SwitchToBehaviourClientRpc((int)State.Attacking);
                         attackCooldown = 2f;
-                        StartCoroutine(SwingAttack());
+                        swingCoroutine = StartCoroutine(SwingAttack());
                     }
                 }
             }
@@ -1470,9 +1471,11 @@ namespace CreakStalker
                 {
                     PrintLog("dead!?????");
                     KillEnemyOnOwnerClient();
-                    // A new SwingAttack enumerator is passed here, and StopCoroutine matches by
-                    // instance, so this does not stop a swing already running.
-                    StopCoroutine(SwingAttack());
+                    // Stops a swing already running, so a dead creak deals no damage.
+                    if (swingCoroutine != null)
+                    {
+                        StopCoroutine(swingCoroutine);
+                    }
                     if (searchCoroutine != null)
                     {
                         StopCoroutine(searchCoroutine);
