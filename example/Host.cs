@@ -12,7 +12,7 @@ namespace CreakStalker.Example
     //engine runs frames
     public static class Host
     {
-        public const float frameTime = 1f / 30f;
+        public const float frameTime = 1f / 60f;
         public static PlayerControllerB player;
         public static CreakStalkerAI creak;
 
@@ -99,7 +99,7 @@ namespace CreakStalker.Example
             StartRound();
             int state = -1;
             int health = player.health;
-            for (int frame = 1; frame <= 40 * 30; frame++)
+            for (int frame = 1; frame <= 40 * 60; frame++)
             {
                 //the player walks toward creak, then stands with its back to it
                 if (player.transform.position.z > 24f)

@@ -13,6 +13,9 @@ namespace CreakStalker.Tests
     //a round started by the host, with the local player placed where a test needs it
     static class Round
     {
+        public static CreakStalkerAI Creak => Host.creak;
+        public static int State => Host.creak.currentBehaviourStateIndex;
+
         public static void Start(Vector3 playerPosition, float playerYaw)
         {
             Host.StartRound();
