@@ -25,7 +25,7 @@ namespace CreakStalker.Example
             HUDManager.Instance = new HUDManager();
             foreach (Vector3 position in new[] { new Vector3(0f, 0f, 10f), new Vector3(15f, 0f, -15f), new Vector3(-15f, 0f, -15f), new Vector3(0f, 0f, -30f) })
             {
-                new GameObject("AINode") { tag = "AINode" }.transform.position = position;
+                new GameObject { tag = "AINode" }.transform.position = position;
             }
             player = AddPlayer(new Vector3(0f, 0f, 45f), 180f);
             GameNetworkManager.Instance = new GameNetworkManager { localPlayerController = player };
@@ -34,12 +34,12 @@ namespace CreakStalker.Example
 
         public static PlayerControllerB AddPlayer(Vector3 position, float yaw)
         {
-            GameObject body = new GameObject("Player");
+            GameObject body = new GameObject();
             body.transform.position = position;
             body.transform.rotation = Quaternion.Euler(new Vector3(0f, yaw, 0f));
             body.AddComponent<Collider>();
             PlayerControllerB newPlayer = body.AddComponent<PlayerControllerB>();
-            newPlayer.gameplayCamera = Child(body, "Camera", new Vector3(0f, 1.6f, 0f)).gameObject.AddComponent<Camera>();
+            newPlayer.gameplayCamera = Child(body, new Vector3(0f, 1.6f, 0f)).gameObject.AddComponent<Camera>();
             newPlayer.playerEye = newPlayer.gameplayCamera.transform;
             StartOfRound round = StartOfRound.Instance;
             round.allPlayerScripts = round.allPlayerScripts.Append(newPlayer).ToArray();
@@ -50,17 +50,17 @@ namespace CreakStalker.Example
         //creak as its prefab holds it
         static CreakStalkerAI SpawnCreak()
         {
-            GameObject body = new GameObject("Creak");
+            GameObject body = new GameObject();
             CreakStalkerAI ai = body.AddComponent<CreakStalkerAI>();
             ai.agent = body.AddComponent<NavMeshAgent>();
             ai.creatureAnimator = body.AddComponent<Animator>();
             ai.creatureAnimator.Play("walkCycle");
             ai.creatureVoice = body.AddComponent<AudioSource>();
             ai.creatureSFX = body.AddComponent<AudioSource>();
-            ai.turnCompass = Child(body, "TurnCompass", Vector3.zero);
-            ai.attackArea = Child(body, "AttackArea", new Vector3(0f, 1f, 2f));
+            ai.turnCompass = Child(body, Vector3.zero);
+            ai.attackArea = Child(body, new Vector3(0f, 1f, 2f));
             ai.attackArea.localScale = new Vector3(1.5f, 1.5f, 2f);
-            ai.eye = Child(body, "Eye", new Vector3(0f, 2f, 0.2f));
+            ai.eye = Child(body, new Vector3(0f, 2f, 0.2f));
             ai.enemyType = new EnemyType();
             ai.enemyHP = 4;
             ai.dieSFX = Clip("dieSFX");
@@ -85,9 +85,9 @@ namespace CreakStalker.Example
             return new AudioClip { name = name };
         }
 
-        static Transform Child(GameObject owner, string name, Vector3 localPosition)
+        static Transform Child(GameObject owner, Vector3 localPosition)
         {
-            Transform child = new GameObject(name).transform;
+            Transform child = new GameObject().transform;
             child.parent = owner.transform;
             child.localPosition = localPosition;
             return child;

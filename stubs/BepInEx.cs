@@ -35,16 +35,16 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public string SourceName { get; }
+        readonly string sourceName;
 
         public ManualLogSource(string sourceName)
         {
-            SourceName = sourceName;
+            this.sourceName = sourceName;
         }
 
         public void LogInfo(object data)
         {
-            Console.WriteLine($"[Info   :{SourceName}] {data}");
+            Console.WriteLine($"[Info   :{sourceName}] {data}");
         }
     }
 }
@@ -58,7 +58,7 @@ namespace BepInEx.Bootstrap
         {
             foreach (Type type in assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseUnityPlugin)) && t.GetCustomAttribute<BepInPlugin>() != null))
             {
-                new GameObject(type.Name).AddComponent(type);
+                new GameObject().AddComponent(type);
             }
         }
     }

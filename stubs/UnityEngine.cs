@@ -104,14 +104,12 @@ namespace UnityEngine
 
     public class GameObject
     {
-        public string name;
         public string tag;
         public readonly Transform transform;
         internal readonly List<Component> components = new List<Component>();
 
-        public GameObject(string name)
+        public GameObject()
         {
-            this.name = name;
             transform = new Transform { gameObject = this };
             Engine.Add(this);
         }
