@@ -1241,13 +1241,13 @@ namespace CreakStalker
             bool currSeen = CheckLineOfSightForPlayer(-1f, (int)(distToPlayer * 2), (int)(distToPlayer * 2)) != null;
             targetPlayer.JumpToFearLevel(1f);
 
-            // The switch to Searching does not return, so the distance code below still runs this
-            // interval.
+            // A dead target sends creak back to Searching without a swing at the body.
             if (targetPlayer.health <= 0 || targetPlayer.isPlayerDead)
             {
                 PrintLog(targetPlayer.playerUsername + " is DEAD... back to searching :)");
                 SwitchToBehaviourClientRpc((int)State.Searching);
                 StartSearch(base.transform.position);
+                return;
             }
 
             // Closer than 4 units creak swings; the 2 second cooldown set here spaces out attacks.
@@ -1293,6 +1293,7 @@ namespace CreakStalker
                     PrintLog(targetPlayer.playerUsername + " is DEAD... back to searching :)");
                     SwitchToBehaviourClientRpc((int)State.Searching);
                     StartSearch(base.transform.position);
+                    return;
                 }
 
                 if (distToPlayer >= attackDistance)

@@ -100,6 +100,23 @@ namespace CreakStalker.Tests
             Assert.Equal(100, Host.player.health);
         }
 
+        //a target that dies within reach by other means is left, not swung at
+        [Theory]
+        [InlineData(2)]
+        [InlineData(3)]
+        public void ATargetThatDiesWithinReachIsLeftForSearching(int state)
+        {
+            Start(new Vector3(0f, 0f, 3f), 0f);
+            //a second player keeps the round going once the first dies
+            Host.AddPlayer(new Vector3(0f, 0f, -200f), 0f);
+            Run(Host.frameTime);
+            Creak.SwitchToBehaviourClientRpc(state);
+            Host.player.isPlayerDead = true;
+
+            Assert.False(RunUntil(() => State == 4, 1f));
+            Assert.Equal(0, State);
+        }
+
         //hits
         [Fact]
         public void ADeadCreakStopsAndIgnoresHits()
