@@ -775,6 +775,10 @@ namespace CreakStalker
             // against it.
             cornerBisectorGlobal = bisector.normalized;
 
+            // which side the wall is on, relative to creak's approach
+            Vector3 turn = Vector3.Cross(dir1, bisector);
+            isWallRight = turn.y > 0f;
+
             Vector3 projectedCorner;
             float wallOffset = 0.2f;
 
@@ -833,10 +837,6 @@ namespace CreakStalker
             {
                 closestCorner = middleCorner;
             }
-
-            // which side the wall is on, relative to creak's approach
-            Vector3 turn = Vector3.Cross(dir1, bisector);
-            isWallRight = turn.y > 0f;
 
             // Counts as on the corner within wallCheckRadius (1.5 units); only then do the corner
             // animation flags turn on.
