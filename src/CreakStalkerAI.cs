@@ -259,7 +259,7 @@ namespace CreakStalker
                         agent.speed = 5f;
                         agent.acceleration = 20f;
                     }
-                    else if (currentBehaviourStateIndex != (int)State.Stalking) //stalking keeps the hiding speed and stops StalkPlayerFromDistance sets
+                    else if (currentBehaviourStateIndex != (int)State.Stalking) //stalking sets its own speeds
                     {
                         // Any state index outside 0 to 5 would throw here, so behaviour states
                         // must stay within the six entries of the arrays.
