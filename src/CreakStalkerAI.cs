@@ -601,7 +601,7 @@ namespace CreakStalker
                 case 1:
                     //stalking the player from a distance, distance depends on how far creak went when found
                     agent.speed = stalkingSpeed;
-                    agent.acceleration = 5f;
+                    agent.acceleration = stalkingAcc;
                     this.playFootstepSFX = false;
 
                     // Without parentheses && binds tighter, so this reads: no player at all, or
