@@ -197,7 +197,7 @@ namespace CreakStalker
 
             // Starts in State.Searching; the index must stay a valid State value because it is
             // used directly to index creakSpeed and creakAcceleration.
-            this.currentBehaviourStateIndex = 0;
+            this.currentBehaviourStateIndex = (int)State.Searching;
             // Captured once at spawn so HitEnemy can measure the 50% flee threshold against the
             // starting health.
             this.enemyMaxHealth = enemyHP;
@@ -567,7 +567,7 @@ namespace CreakStalker
                 // Searching: the detection range depends on how the player moves, 20 units when
                 // sprinting, 14 when walking and 4 when crouching, unless creak sees them within
                 // 40.
-                case 0:
+                case (int)State.Searching:
                     agent.speed = searchingSpeed;
                     agent.acceleration = searchingAcc;
                     this.playFootstepSFX = true;
@@ -598,7 +598,7 @@ namespace CreakStalker
                         SwitchToBehaviourClientRpc((int)State.Stalking);
                     }
                     break;
-                case 1:
+                case (int)State.Stalking:
                     //stalking the player from a distance, distance depends on how far creak went when found
                     agent.speed = stalkingSpeed;
                     agent.acceleration = stalkingAcc;
@@ -616,7 +616,7 @@ namespace CreakStalker
 
                     StalkPlayerFromDistance();
                     break;
-                case 2:
+                case (int)State.Backstab:
                     //attempt to get a jumpscare on the player after creak found them, a check to see if they're to close or else they'll know what's up
                     agent.speed = backstabSpeed;
                     agent.acceleration = backstabAcc;
@@ -635,7 +635,7 @@ namespace CreakStalker
 
                     CreakBackstabPlayer();
                     break;
-                case 3:
+                case (int)State.Chasing:
                     //edge case handling -> when was backstabbed but not close enough to attack player, goes into chasing immediately after
                     agent.speed = chasingSpeed;
                     agent.acceleration = chasingAcc;
@@ -666,9 +666,9 @@ namespace CreakStalker
                     CreakChasePlayer();
                     break;
                 // Attacking needs no work per interval; SwingAttack takes creak out of this state.
-                case 4:
+                case (int)State.Attacking:
                     break;
-                case 5:
+                case (int)State.Fleeing:
                     agent.speed = fleeingSpeed;
                     agent.acceleration = fleeingAcc;
                     this.playFootstepSFX = true;
@@ -1524,7 +1524,7 @@ namespace CreakStalker
             {
                 // Only when stopped in Stalking do the corner flags choose the pose: right corner,
                 // left corner or plain stalk; other states use the still pose.
-                if (this.currentBehaviourStateIndex == 1)
+                if (this.currentBehaviourStateIndex == (int)State.Stalking)
                 {
                     if (isCornerR)
                     {
@@ -1579,11 +1579,11 @@ namespace CreakStalker
             // and every other state walks.
             if (moving)
             {
-                if (stateIndex == 2) 
+                if (stateIndex == (int)State.Backstab) 
                 {
                     SetAnimBools(false, false, false, true);
                 }
-                else if (stateIndex == 3 || stateIndex == 5)
+                else if (stateIndex == (int)State.Chasing || stateIndex == (int)State.Fleeing)
                 {
                     SetAnimBools(false, false, true, false);
                 }
