@@ -739,9 +739,7 @@ namespace CreakStalker
             
             // The range is twice the given distance so the player is always close enough for the
             // check; only the angle and blocking walls decide.
-            bool canSeeBody = player.HasLineOfSightToPosition(eyePos, vision, (int)(distance * 2f));
-
-            return canSeeBody;
+            return player.HasLineOfSightToPosition(eyePos, vision, (int)(distance * 2f));
         }
 
         /// <summary>
@@ -979,9 +977,6 @@ namespace CreakStalker
 
 
             bool playerSeeing = CanPlayerSeeMe(targetPlayer, minimumDist, 40f);
-
-
-            var stateInfo = creatureAnimator.GetCurrentAnimatorStateInfo(0);
 
 
             // passed is read later in this call, so it must be computed before the corner fields
@@ -1238,7 +1233,6 @@ namespace CreakStalker
         void CreakChasePlayer()
         {
             float distToPlayer = Vector3.Distance(transform.position, targetPlayer.transform.position);
-            bool currSeen = CheckLineOfSightForPlayer(-1f, (int)(distToPlayer * 2), (int)(distToPlayer * 2)) != null;
             targetPlayer.JumpToFearLevel(1f);
 
             // A dead target sends creak back to Searching without a swing at the body.
@@ -1274,7 +1268,6 @@ namespace CreakStalker
         void CreakBackstabPlayer()
         {
             float distToPlayer = Vector3.Distance(transform.position, targetPlayer.transform.position);
-            bool currSeen = CheckLineOfSightForPlayer(-1, (int)(distToPlayer * 2), (int)(distToPlayer * 2)) != null;
             bool currSeenPlayer = CanPlayerSeeMe(targetPlayer, distToPlayer, 45f);
 
             targetPlayer.JumpToFearLevel(0.4f);
