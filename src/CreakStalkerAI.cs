@@ -868,34 +868,34 @@ namespace CreakStalker
         public Vector3? FindCornerPoints()
         {
             //sample 3 corners minimum
-            NavMeshPath corners = new NavMeshPath();
-            if (!NavMesh.CalculatePath(transform.position, targetPlayer.transform.position, NavMesh.AllAreas, corners))
+            NavMeshPath cornerPath = new NavMeshPath();
+            if (!NavMesh.CalculatePath(transform.position, targetPlayer.transform.position, NavMesh.AllAreas, cornerPath))
             {
                 return null;
             }
 
             //sample and sort corners
-            Vector3[] path = corners.corners;
+            Vector3[] corners = cornerPath.corners;
             // Fewer than three corners means a straight path with no bend to hide behind.
-            if (path.Length < 3) return null;
+            if (corners.Length < 3) return null;
 
             // Walks inner corners from the player's end toward creak, so the first corner in clear
             // view of the player's eye wins; i ± 1 stays in bounds.
-            for (int i = path.Length - 2; i >= 1; i--)
+            for (int i = corners.Length - 2; i >= 1; i--)
             {
-                Vector3 point = path[i];
+                Vector3 point = corners[i];
                 // Raised half a unit so the linecast is not blocked by the floor.
                 Vector3 raisedPoint = point + Vector3.up * 0.5f;
                 bool blocked = Physics.Linecast(targetPlayer.playerEye.position, raisedPoint, StartOfRound.Instance.collidersAndRoomMask);
 
                 if (!blocked)
                 {
-                    PrintLog($"nothing blocked and its pos: {path[i]} and player {targetPlayer.transform.position}", true);
-                    Vector3 creakDir = path[i - 1];
-                    Vector3 middleCorner = path[i];
-                    Vector3 playerDir = path[i + 1];
+                    PrintLog($"nothing blocked and its pos: {corners[i]} and player {targetPlayer.transform.position}", true);
+                    Vector3 creakCorner = corners[i - 1];
+                    Vector3 middleCorner = corners[i];
+                    Vector3 playerCorner = corners[i + 1];
 
-                    return GetWallDirection(creakDir, middleCorner, playerDir);
+                    return GetWallDirection(creakCorner, middleCorner, playerCorner);
                 }
             }
             return null;
